@@ -135,6 +135,10 @@ namespace  fenvevia.daqpilot.engine.v1
 			persitPropertyBag.InitNew();
 			EnableFireEvent();
 			SetActiveXProperties();
+			// Events are marshalled to this control's thread, the thread that constructs the component;
+			// reading Handle creates its window here.
+			m_HostControl				= new System.Windows.Forms.Control();
+			IntPtr hHostWnd				= m_HostControl.Handle;
 
 			if( DesignMode == true )
 			{
@@ -147,14 +151,44 @@ namespace  fenvevia.daqpilot.engine.v1
 			}
 		}
 
+		private void UnInitialize()
+		{
+			if(m_axDAQPilotEngine == null) return;
+			InvokeEndTask();
+			if(m_bIsHookAxEvent == true)
+			{
+				m_axDAQPilotEngine.DataArrival		-= axDAQPilot_DataArrival;
+				m_axDAQPilotEngine.UpdateData		-= axDAQPilot_UpdateData;
+				m_axDAQPilotEngine.TimerInterrupt	-= axDAQPilot_TimerInterrupt;
+				m_axDAQPilotEngine.Error			-= axDAQPilot_Error;
+				m_axDAQPilotEngine.SendComplete		-= axDAQPilot_SendComplete;
+				m_bIsHookAxEvent = false;
+			}
+			// Without the engine every public call gives -8, false or null.
+			m_axDAQPilotEngine	= null;
+			PersistLibrary.ComStream.GlobalFree(m_hGlobalMem);
+			m_hGlobalMem		= IntPtr.Zero;
+			if(m_HostControl != null) m_HostControl.Dispose();
+			m_HostControl		= null;
+		}
+
+		private void EnableFireEvent()
+		{
+			// The engine's events are hooked once, however often this is called.
+			if(m_bIsHookAxEvent == true || m_axDAQPilotEngine == null) return;
+			m_axDAQPilotEngine.DataArrival		+= axDAQPilot_DataArrival;
+			m_axDAQPilotEngine.UpdateData		+= axDAQPilot_UpdateData;
+			m_axDAQPilotEngine.TimerInterrupt	+= axDAQPilot_TimerInterrupt;
+			m_axDAQPilotEngine.Error			+= axDAQPilot_Error;
+			m_axDAQPilotEngine.SendComplete		+= axDAQPilot_SendComplete;
+			m_bIsHookAxEvent = true;
+		}
+
 		private void SetActiveXProperties()
 		{
 			if(m_axDAQPilotEngine != null)
 			{
-				// The engine is always set to multithreaded here, whatever the MultiThread
-				// property holds. The property only decides how events are delivered in the
-				// handlers below, unless its setter runs afterwards.
-				m_axDAQPilotEngine.MultiThread		= true;
+				m_axDAQPilotEngine.MultiThread		= m_bMultiThread;
 				m_axDAQPilotEngine.UnsignedToSigned = m_bUnsignedToSigned;
 				m_axDAQPilotEngine.ShowErrorMessage = m_bShowErrorMessage;
 			}
@@ -164,6 +198,7 @@ namespace  fenvevia.daqpilot.engine.v1
 		[Category("DAQPilot")]
 		[Description("DAQPilot wizard will help to establish the properties.")]
 		[EditorAttribute(typeof(DAQPilotWizardEditor), typeof(UITypeEditor))]
+		[TypeConverter(typeof(DAQPilotWizardConverter))]
 		[DesignerSerializationVisibilityAttribute(DesignerSerializationVisibility.Visible)]
 		[Browsable(true)]
 		public DAQPilotWizardProperty DAQPilotWizard
@@ -612,7 +647,7 @@ namespace  fenvevia.daqpilot.engine.v1
 	public class DAQPilotWizardProperty
 	{
 		#region Class Member Declarations
-		private byte[] m_byArrayBuffer = null;
+		private byte[] m_byArrayBuffer = new byte[0];
 		#endregion 
 	       
 		#region Class Constructor

@@ -121,7 +121,7 @@ namespace  fenvevia.daqpilot.engine.v1
 		{	
 			m_pInternalPropertiesStream = null;
 			// A zero-size movable global block backs the stream, and the stream does not free the
-			// block on release (false). The block is freed explicitly in ResetDAQPilotWizard.
+			// block on release (false). The block is freed explicitly in ResetDAQPilotWizard and UnInitialize.
 			m_hGlobalMem = PersistLibrary.ComStream.GlobalAlloc(PersistLibrary.ComStream.GMEM_MOVEABLE, 0);
 			PersistLibrary.ComStream.CreateStreamOnHGlobal(m_hGlobalMem, false, out m_pInternalPropertiesStream);
 
@@ -168,7 +168,7 @@ namespace  fenvevia.daqpilot.engine.v1
 			m_axDAQPilotEngine	= null;
 			PersistLibrary.ComStream.GlobalFree(m_hGlobalMem);
 			m_hGlobalMem		= IntPtr.Zero;
-			if(m_HostControl != null) m_HostControl.Dispose();
+			m_HostControl.Dispose();
 			m_HostControl		= null;
 		}
 

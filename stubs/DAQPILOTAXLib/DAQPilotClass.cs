@@ -15,7 +15,7 @@ namespace DAQPILOTAXLib
 
 	public class DAQPilotClass : PersistLibrary.UnsafeNativeMethods.IPersistStreamInit
 	{
-		public const int STATUS_RUNNING = 1, STATUS_STOPPED = 2, ERR_NOT_SET = -1, ERR_NO_TASK = -2;
+		private const int STATUS_RUNNING = 1, STATUS_STOPPED = 2, ERR_NOT_SET = -1, ERR_NO_TASK = -2;
 
 		private Dictionary<string, object>	m_Properties;
 		private List<short>					m_Channels;

@@ -92,7 +92,8 @@ public class EngineTests
 		using(var e = new DAQPilotEngine())
 		{
 			int nScans = 0, nThread = 0;
-			e.DataArrival += (s, a) => { nScans++; nThread = Thread.CurrentThread.ManagedThreadId; Assert.Equal(new short[] { 1 }, a.ChNumList); };
+			short[] chList = null;
+			e.DataArrival += (s, a) => { nScans++; nThread = Thread.CurrentThread.ManagedThreadId; chList = a.ChNumList; };
 			Assert.False(e.LoadTask(""));
 			Assert.True(e.LoadTask("task"));
 			e.EnableSingleChannel(1);
@@ -108,6 +109,7 @@ public class EngineTests
 			Assert.True(nAfter > 0);
 			Assert.Equal(nAfter, nScans);
 			Assert.Equal(Thread.CurrentThread.ManagedThreadId, nThread);
+			Assert.Equal(new short[] { 1 }, chList);
 		}
 	}
 

@@ -135,7 +135,7 @@ namespace DAQPILOTAXLib
 				Fail(ERR_NO_TASK, "No task");
 				return null;
 			}
-			return Scan(m_nScan);
+			return Scan((short[])EnabledChNumList, m_nScan);
 		}
 
 		public int Write(object vData)
@@ -146,9 +146,8 @@ namespace DAQPILOTAXLib
 			return 0;
 		}
 
-		private double[] Scan(long nScan)
+		private double[] Scan(short[] chList, long nScan)
 		{
-			short[] chList	= (short[])EnabledChNumList;
 			double[] data	= new double[chList.Length];
 			for(int i = 0; i < chList.Length; i++) data[i] = chList[i] * 1000 + nScan;
 			return data;
@@ -159,12 +158,13 @@ namespace DAQPILOTAXLib
 			while(!m_bStop)
 			{
 				Thread.Sleep(5);
-				object chList = EnabledChNumList, data = Scan(Interlocked.Increment(ref m_nScan));
+				short[] channels = (short[])EnabledChNumList;
+				object chList = channels, data = Scan(channels, Interlocked.Increment(ref m_nScan));
 				// Like a COM event sink's failure, a handler's exception does not stop the engine.
 				try
 				{
-					if(DataArrival != null) DataArrival(((short[])chList).Length, ref chList, ref data);
-					if(UpdateData != null) UpdateData(((short[])chList).Length, ref chList, ref data);
+					if(DataArrival != null) DataArrival(channels.Length, ref chList, ref data);
+					if(UpdateData != null) UpdateData(channels.Length, ref chList, ref data);
 					if(TimerInterrupt != null) TimerInterrupt();
 				}
 				catch {}

@@ -86,9 +86,9 @@ namespace  fenvevia.daqpilot.engine.v1
 
 		~DAQPilotEngine()
 		{
-			// Runs Dispose(true) from the finalizer. m_hasDisposed stops a second UnInitialize
-			// when Dispose already ran.
-			Dispose(true);		
+			// Runs Dispose(false) from the finalizer, so the container and the base component are left
+			// alone. m_hasDisposed stops a second UnInitialize when Dispose already ran.
+			Dispose(false);		
 		}
 		//**********************************  Interface Implement ***************************************
 		void IDisposable.Dispose()
@@ -112,7 +112,12 @@ namespace  fenvevia.daqpilot.engine.v1
 		object ICloneable.Clone()
 		{
 			DAQPilotEngine clone = new DAQPilotEngine();
-			clone = this;
+			// The copy is a new engine with this one's settings and saved wizard state, in a wizard of its own.
+			clone.MultiThread		= m_bMultiThread;
+			clone.UnsignedToSigned	= m_bUnsignedToSigned;
+			clone.ShowErrorMessage	= m_bShowErrorMessage;
+			clone.m_vDAQWizard.SerializeStream(ref m_pInternalPropertiesStream);
+			clone.DAQPilotWizard	= clone.m_vDAQWizard;
 			return clone;
 		}
 		//*************************************     Public Method     *************************************
@@ -213,9 +218,11 @@ namespace  fenvevia.daqpilot.engine.v1
 				{
 					m_axDAQPilotEngine.ShowPropertyPage();
 					// Passing null is the signal to open the engine's own property page; the
-					// engine state is then saved into the internal stream and copied into the
-					// wizard's byte buffer, so the designer can serialize it.
+					// engine state is then saved over the start of the internal stream (a Load leaves
+					// its position at the end) and copied into the wizard's byte buffer, so the
+					// designer can serialize it.
 					PersistLibrary.UnsafeNativeMethods.IPersistStreamInit persitPropertyBag = persitPropertyBag = (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
+					m_pInternalPropertiesStream.Seek(0, 0, IntPtr.Zero);
 					persitPropertyBag.Save(m_pInternalPropertiesStream, false);
 					m_vDAQWizard.SerializeStream(ref m_pInternalPropertiesStream);
 				}

@@ -194,6 +194,18 @@ public class EngineTests
 			Assert.Equal(new short[] { 2 }, b.EnabledChNumList);
 			Assert.Equal(10, b.GetChannelProperty(2, "Range"));
 
+			a.MultiThread = true;
+			using(var copy = (DAQPilotEngine)((ICloneable)a).Clone())
+			{
+				Assert.NotSame(a, copy);
+				Assert.True(copy.MultiThread);
+				Assert.Equal(500.0, copy.GetDProperty("Rate"));
+			}
+			b.SetDProperty("Rate", 250.0);
+			b.DAQPilotWizard = null;
+			using(var copy = (DAQPilotEngine)((ICloneable)b).Clone())
+				Assert.Equal(250.0, copy.GetDProperty("Rate"));
+
 			prop.ResetValue(b);
 			Assert.Empty(b.EnabledChNumList);
 			Assert.False(prop.ShouldSerializeValue(b));

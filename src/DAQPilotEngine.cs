@@ -133,11 +133,11 @@ namespace  fenvevia.daqpilot.engine.v1
 			m_vDAQWizard				= new DAQPilotWizardProperty();
 			m_axDAQPilotEngine			= null;
 			m_axDAQPilotEngine			= new DAQPILOTAXLib.DAQPilotClass();
-			PersistLibrary.UnsafeNativeMethods.IPersistStreamInit persitPropertyBag;
-			persitPropertyBag = (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
+			PersistLibrary.UnsafeNativeMethods.IPersistStreamInit persistStreamInit;
+			persistStreamInit = (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
 			// InitNew gives the engine default state, so it is usable before any saved wizard data
 			// is loaded.
-			persitPropertyBag.InitNew();
+			persistStreamInit.InitNew();
 			EnableFireEvent();
 			SetActiveXProperties();
 			// Events are marshalled to this control's thread, the thread that constructs the component;
@@ -221,9 +221,9 @@ namespace  fenvevia.daqpilot.engine.v1
 					// engine state is then saved over the start of the internal stream (a Load leaves
 					// its position at the end) and copied into the wizard's byte buffer, so the
 					// designer can serialize it.
-					PersistLibrary.UnsafeNativeMethods.IPersistStreamInit persitPropertyBag = persitPropertyBag = (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
+					PersistLibrary.UnsafeNativeMethods.IPersistStreamInit persistStreamInit = (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
 					m_pInternalPropertiesStream.Seek(0, 0, IntPtr.Zero);
-					persitPropertyBag.Save(m_pInternalPropertiesStream, false);
+					persistStreamInit.Save(m_pInternalPropertiesStream, false);
 					m_vDAQWizard.SerializeStream(ref m_pInternalPropertiesStream);
 				}
 				else
@@ -233,8 +233,8 @@ namespace  fenvevia.daqpilot.engine.v1
 					// that stream. The stream must be filled before Load is called.
 					m_vDAQWizard = value;
 					m_vDAQWizard.DeSerializeStream(ref m_pInternalPropertiesStream);
-					PersistLibrary.UnsafeNativeMethods.IPersistStreamInit  persitPropertyBag= (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
-					persitPropertyBag.Load(m_pInternalPropertiesStream);
+					PersistLibrary.UnsafeNativeMethods.IPersistStreamInit  persistStreamInit= (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
+					persistStreamInit.Load(m_pInternalPropertiesStream);
 				}
 			}
 		}
@@ -248,9 +248,9 @@ namespace  fenvevia.daqpilot.engine.v1
 				PersistLibrary.ComStream.GlobalFree(m_hGlobalMem);
 				m_hGlobalMem = PersistLibrary.ComStream.GlobalAlloc(PersistLibrary.ComStream.GMEM_MOVEABLE, 0);
 				PersistLibrary.ComStream.CreateStreamOnHGlobal(m_hGlobalMem, false, out m_pInternalPropertiesStream);
-				PersistLibrary.UnsafeNativeMethods.IPersistStreamInit persitPropertyBag;
-				persitPropertyBag = (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
-				persitPropertyBag.Load(m_pInternalPropertiesStream);
+				PersistLibrary.UnsafeNativeMethods.IPersistStreamInit persistStreamInit;
+				persistStreamInit = (PersistLibrary.UnsafeNativeMethods.IPersistStreamInit)m_axDAQPilotEngine;
+				persistStreamInit.Load(m_pInternalPropertiesStream);
 			}
 		}
 

@@ -260,10 +260,10 @@ namespace  fenvevia.daqpilot.engine.v1
 			m_pInternalPropertiesStream.Stat(out myStat, 1);
 			// cbSize is a 64-bit value and is cast to int here; sizes above int.MaxValue would not
 			// fit.
-			int buffer = (int)myStat.cbSize;
+			int streamSize = (int)myStat.cbSize;
 			// An empty stream means the wizard was never run, so the property is left out of the
 			// designer code.
-			if(buffer == 0) return false;
+			if(streamSize == 0) return false;
 			return true;
 		}
 
@@ -668,14 +668,13 @@ namespace  fenvevia.daqpilot.engine.v1
 			System.Runtime.InteropServices.ComTypes.STATSTG myStat;
 			pStream.Stat(out myStat, 1);
 			// The buffer is sized to the whole stream. A zero-length stream gives an empty buffer.
-			int buffer				= (int)myStat.cbSize;
-			m_byArrayBuffer			= new byte[buffer];
-			IntPtr pcbWritten		= IntPtr.Zero;	
+			int streamSize			= (int)myStat.cbSize;
+			m_byArrayBuffer			= new byte[streamSize];
 
 			pStream.Seek(0, 0, IntPtr.Zero);
 			// The stream is rewound before reading so the whole saved state is copied, and rewound
 			// again afterwards so the next Load or Save starts at offset zero.
-			pStream.Read(m_byArrayBuffer, m_byArrayBuffer.Length, pcbWritten);
+			pStream.Read(m_byArrayBuffer, m_byArrayBuffer.Length, IntPtr.Zero);
 			pStream.Seek(0, 0, IntPtr.Zero);
 		}
 

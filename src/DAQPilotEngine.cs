@@ -708,11 +708,10 @@ namespace  fenvevia.daqpilot.engine.v1
 		  
 		public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType) 
 		{
-			string  strValue		= "";
 			if(destinationType == typeof(string)) 
 			{
-				DAQPilotWizardProperty cfrmWizard = (DAQPilotWizardProperty)value;
-				return strValue;
+				DAQPilotWizardProperty wizard = (DAQPilotWizardProperty)value;
+				return "";
 			}
 			return base.ConvertTo(context, culture, value, destinationType);
 		}
@@ -721,15 +720,14 @@ namespace  fenvevia.daqpilot.engine.v1
 		{
 			if(value is string) 
 			{
-				string[] v				= ((string)value).Split(new char[] {','});
+				string[] parts			= ((string)value).Split(new char[] {','});
 				// Input must hold exactly one comma, for example "a,b", or an ArgumentException is
 				// thrown. The parts are not used; a new empty wizard is returned.
-				if (v.GetLength(0) != 2)
+				if (parts.GetLength(0) != 2)
 				{
 					throw new ArgumentException("Invalid parameter format");
 				}
-				DAQPilotWizardProperty cfrmWizard = new DAQPilotWizardProperty();
-				return cfrmWizard;
+				return new DAQPilotWizardProperty();
 			}
 			return base.ConvertFrom(context, culture, value);
 		}
@@ -760,7 +758,7 @@ namespace  fenvevia.daqpilot.engine.v1
 				editorService = (System.Windows.Forms.Design.IWindowsFormsEditorService)provider.GetService(typeof(System.Windows.Forms.Design.IWindowsFormsEditorService));
 				if(editorService != null )
 				{
-					DAQPilotEngine cDAQPilot = (DAQPilotEngine)context.Instance;
+					DAQPilotEngine engine = (DAQPilotEngine)context.Instance;
 					return null;
 				}
 			}

@@ -151,7 +151,7 @@ namespace  fenvevia.daqpilot.engine.v1
 				object[]	objAttributes	= objType.GetCustomAttributes(typeof(ToolboxBitmapAttribute), false);
 				foreach(object objAttrib in objAttributes)
 				{
-					ToolboxBitmapAttribute aitrrbitData = objAttrib as ToolboxBitmapAttribute;						
+					ToolboxBitmapAttribute toolboxBitmap = objAttrib as ToolboxBitmapAttribute;						
 				}
 			}
 		}
